@@ -1,0 +1,7 @@
+namespace InstHostWpf.Forms
+{
+    public struct UninstallMessageInfo
+    {
+        public bool IsUninstallMode { get; set; }
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using InstInterface;
+using SupportLib;
+using System.Windows.Controls;
+using System.Windows;
+using System.Windows.Media;
+using InstHostWpf.Containers;
+
+namespace InstHostWpf.Forms
+{
+    public class ListItemsContainer : UserControl
+    {
+        public ItemType Type { get; }
+        public ProductDescription Product { get; }
+        public SaleHardwareAccessibility License { get; }
+        public HardwareDescription Hardware { get; }
+        Grid grid;
+        List<Label> lables;
+        Brush normal;
+        Brush selected;
+        public ListItemsContainer(ItemType type, ProductDescription product, string newVersion = "1.0.0.0")
+        {            
+            lables = new List<Label>();
+            this.Type = type;
+            this.Product = product;
+            if (Type == ItemType.Install)
+            {
+                InstallGrid grid = new InstallGrid();
+                grid.MainGrid.Margin = new Thickness();
+                this.Height = grid.MainGrid.Height;
+                grid.ProductName.Content = Product.Name + " (" + Product.Locale + ",版本 " + Product.Version + ")";
+                this.grid = grid.MainGrid;
+            }
+            if (Type == ItemType.Update)
+            {
+                UpdateControl grid = new UpdateControl();
+                normal = grid.Resources["NormalColor"] as Brush;
+                selected = grid.Resources["SelectedColor"] as Brush;
+                grid.MainGrid.Margin = new Thickness();
+                this.Height = grid.MainGrid.Height;
+                grid.ProductName.Content = String.Format("{0} ({1}, 版本 {2}) 到版本 {3}", Product.Name, Product.Locale, Product.Version, newVersion);
+                grid.ProductPath.Content = product.InstallDir;
+                this.grid = grid.MainGrid;
+            }
+            foreach (Object o in this.grid.Children)
+            {
+                Label label = o as Label;
+                if (label != null)
+                {                    
+                    lables.Add(label);
+                }
+                StackPanel panel = o as StackPanel;
+                if (panel != null)
+                {
+                    foreach (Object ob in panel.Children)
+                    {
+                        Label labe = ob as Label;
+                        if (labe != null)
+                        {
+                            lables.Add(labe);
+                        }
+                    }
+                }
+            }
+            this.Content = this.grid;
+        }
+        public ListItemsContainer(SaleHardwareAccessibility license)
+        {            
+            lables = new List<Label>();
+            this.Type = ItemType.License;
+            this.License = license;
+            LicenseGrid grid = new LicenseGrid();
+            grid.MainGrid.Margin = new Thickness();
+            this.Height = grid.MainGrid.Height;
+            grid.LicenseLabel.Content = license.ToString();
+            this.grid = grid.MainGrid;
+            foreach (Object o in this.grid.Children)
+            {
+                Label label = o as Label;
+                if (label != null)
+                {
+                    lables.Add(label);
+                }
+                StackPanel panel = o as StackPanel;
+                if (panel != null)
+                {
+                    foreach (Object ob in panel.Children)
+                    {
+                        Label labe = ob as Label;
+                        if (labe != null)
+                        {
+                            lables.Add(labe);
+                        }
+                    }
+                }
+            }
+            this.Content = this.grid;
+        }
+        public void SetColor(Brush brush, bool selection)
+        {
+            foreach (Label l in lables)
+            {
+                if (l.Name == "ProductPath")
+                {
+                    if (selection)
+                    {
+                        l.Foreground = selected;
+                    }
+                    else
+                    {
+                        l.Foreground = normal;
+                    }                                         
+                }
+                else
+                {
+                    l.Foreground = brush;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+using System.Windows.Controls;
+using InstHostWpf.Services;
+using InstInterface;
+using InstInterface.Requirements;
+using System.Windows;
+using SupportLib;
+
+namespace InstHostWpf.Forms
+{
+    /// <summary>
+    /// Interaction logic for SoftwareInspectionPage.xaml
+    /// </summary>
+    public partial class SoftwareInspectionPage : Page, IPage
+    {
+        private bool IsSuccess = true;
+
+        private PageControl control;
+
+        private PageName id;
+
+        private RequirementService service;
+
+        private List<MessageStruct> messages;
+
+        private SoftwareInspectionPage()
+        {
+            InitializeComponent();
+            title.Text = "准备安装程序";
+        }
+        public SoftwareInspectionPage(PageControl control) : this()
+        {
+            this.control = control;
+            id = PageName.Software;
+            messages = new List<MessageStruct>();
+            service = RequirementService.GetInstance();
+            var instruction = InstructionLoader.GetInstance().product;
+            service.Soft = new List<IProductInstallInstruction>{instruction};
+            service.Defined = () =>
+            {
+                var requerements = service.Requirements;
+                foreach (ProductRequirement product in requerements)
+                {
+                    if (!product.IsAvailable)
+                    {
+                        IsSuccess = false;
+                        messages.Add(new MessageStruct
+                        {
+                            Message = product.WarningText,
+                            ExternalLink = product.ExternalLink
+                        });
+                    }
+                }
+            };
+        }
+
+        public void DoWork()
+        {
+            
+            messages.Clear();
+            service?.Define();
+            var instruction = InstructionLoader.GetInstance().product;
+            PageName nextPage = PageName.Repair;
+            if (instruction.Status == ProductInstructionStatusEnum.Update)
+            {
+                nextPage = PageName.Update;
+            }
+            else if (instruction.GetCustomParam("IsFreeDemo") == "true")
+            {
+                nextPage = PageName.Making;
+            }
+            else if (instruction.Status == ProductInstructionStatusEnum.NotInstalled)
+            {
+                nextPage = PageName.Authorization;
+            }
+            else if (instruction.Status == ProductInstructionStatusEnum.DeleteWork)
+            {
+                nextPage = PageName.Uninstallation;
+            }
+            else if (instruction.Status == ProductInstructionStatusEnum.Unknown)
+            {
+                nextPage = PageName.Authorization;
+            }
+            if (IsSuccess)
+            {
+                if (nextPage != PageName.Repair)
+                {
+                    control.NextPage(nextPage, null); return;
+                }
+            }
+            else
+            {
+                control.ErrorPage(id, new ErrorPageInfo
+                {
+                    Title = "硬件验证出错",
+                    IsManyMessages = true,
+                    IsRepeatable = true,
+                    Messages = messages,
+                    AdditionalButtonName = "跳过",
+                    AdditionalButtonAction = (o, args) => control.NextPage(nextPage),
+                });
+            }
+        }
+
+        public bool IsWorkNeeded()
+        {
+            return true;
+        }
+
+        public void Pause()
+        {
+        }
+
+        public void Continue()
+        {
+        }
+
+        public void Prepare(object param = null)
+        {
+            IsSuccess = true;
+            messages.Clear();
+        }
+    }    
+}
