@@ -1,0 +1,6 @@
+namespace InstInterface
+{
+    public interface ILicense
+    {
+    }
+}

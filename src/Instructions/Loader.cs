@@ -1,0 +1,12 @@
+namespace Instructions
+{
+    using System;
+
+    public static class Loader
+    {
+        public static Type Init()
+        {
+            return typeof(ProductInstruction);
+        }
+    }
+}
