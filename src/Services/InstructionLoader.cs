@@ -186,8 +186,8 @@ namespace InstHostWpf.Services
                                             var updatedProduct = SilentInstallerService.GetUpdatedProduct(
                                                 this.OtherProducts,
                                                 new Version(prodInstruction.ProductDescription.Version),
-                                                ref productStatus,
-                                                ref pageName);
+                                                out productStatus,
+                                                out pageName);
 
                                             if (!SilentInstallerService.HasError)
                                             {

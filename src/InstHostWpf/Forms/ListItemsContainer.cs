@@ -97,7 +97,7 @@ namespace InstHostWpf.Forms
             }
             this.Content = this.grid;
         }
-        public void SetColor(Brush brush, bool selection)
+        public void SetColor(Brush brush, bool selection = false)
         {
             foreach (Label l in lables)
             {

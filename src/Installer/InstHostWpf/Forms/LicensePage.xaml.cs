@@ -94,7 +94,7 @@ namespace InstHostWpf.Forms
             var selectedLicense = (Licenses.SelectedItem as ListItemsContainer).License;
             selectedLicense.Sale.NeedActivate = activateHardware.IsChecked ?? true;
             AuthorizationService.GetInstance().GetLicenses(selectedLicense);
-            if (AuthorizationService.GetInstance().ErrorCode == ErrorStatusCodes.Success)
+            if (AuthorizationService.GetInstance().ErrorCode == SupportLib.ErrCode.None)
             {
                 control.NextPage(PageName.Definition);
                 return;

@@ -34,6 +34,22 @@ namespace InstHostWpf.Forms
             return true;
         }
 
+        public void DoWork()
+        {
+            installThread = new Thread(() =>
+            {
+                if (uninstallMode)
+                {
+                    product.Uninstall();
+                }
+                else
+                {
+                    product.Install(InstallPath);
+                }
+            });
+            installThread.Start();
+        }
+
         public InstallationPage()
         {
             InitializeComponent();
@@ -149,7 +165,7 @@ namespace InstHostWpf.Forms
             try
             {
                 authorizationService = AuthorizationService.GetInstance();
-                var product = InstructionLoader.GetInstance().product;
+                product = InstructionLoader.GetInstance().product;
                 authorizationService.CurrentProduct = product;
                 var description = product.ProductDescription;
                 productInfoLabel.Text = String.Format("安装中 {0}: {1}, v. {2}", description.Name, description.Locale, description.Version);

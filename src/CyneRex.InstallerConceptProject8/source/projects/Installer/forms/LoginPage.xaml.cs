@@ -283,7 +283,7 @@ namespace InstHostWpf.Forms
                 {
                     if (!string.IsNullOrEmpty(user.Login) && !string.IsNullOrEmpty(user.PasswordHash))
                     {
-                        emailLabel.Text = UserAreaFunctions.Instance.ResolveUserLogin(user.Login, ref error);
+                        emailLabel.Text = UserAreaFunctions.Instance.ResolveUserLogin(user.Login, out error);
                         passwordLabel.Password = user.PasswordHash;
                         dirtyFlag = true;
                     }

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace InstHostWpf.Containers
+{
+    public partial class LicenseGrid : UserControl
+    {
+        public LicenseGrid()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace InstHostWpf.Forms
+{
+    public enum ItemType
+    {
+        Install,
+        Update,
+        License
+    }
+}

@@ -1,0 +1,10 @@
+namespace InstHostWpf.Services
+{
+    public enum PathState
+    {
+        Correct,
+        FolderNotFound,
+        Incorrect,
+        NotEnoughMemory
+    }
+}
