@@ -60,18 +60,18 @@ namespace InstHostWpf.Forms
             messages.Clear();
             service?.Define();
             var instruction = InstructionLoader.GetInstance().product;
-            PageName nextPage = PageName.Repair;
+            PageName nextPage = PageName.Update;
             if (instruction.Status == ProductInstructionStatusEnum.Update)
             {
                 nextPage = PageName.Update;
             }
+            else if (instruction.Status == ProductInstructionStatusEnum.NotInstalled)
+            {
+                nextPage = PageName.SelectPath;
+            }
             else if (instruction.GetCustomParam("IsFreeDemo") == "true")
             {
                 nextPage = PageName.Making;
-            }
-            else if (instruction.Status == ProductInstructionStatusEnum.NotInstalled)
-            {
-                nextPage = PageName.Authorization;
             }
             else if (instruction.Status == ProductInstructionStatusEnum.DeleteWork)
             {
