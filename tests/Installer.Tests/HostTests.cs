@@ -14,6 +14,8 @@ namespace Installer.Tests
 
     using Instructions;
 
+    using Microsoft.Win32;
+
     using SupportLib;
 
     using Xunit;
@@ -138,6 +140,19 @@ namespace Installer.Tests
             Assert.True(defined);
             Assert.True(service.ContainsMissing);
             Assert.NotNull(service.Requirements[0].ExternalLink);
+        }
+
+        [Fact]
+        public void RebootMarkIsWrittenWhenVendorKeyIsMissing()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\CyneRex", false);
+
+            typeof(RequirementService).GetMethod("NeedRebootToRegistry", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(RequirementService.GetInstance(), null);
+
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\CyneRex"))
+            {
+                Assert.NotNull(key?.GetValue("NeedReboot"));
+            }
         }
 
         [Fact]

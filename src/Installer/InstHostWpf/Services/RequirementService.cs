@@ -112,7 +112,7 @@ namespace InstHostWpf.Services
         {
             try
             {
-                var key = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                var key = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
                 if (key != null)
                 {
                     var subKeys = key.GetSubKeyNames();
@@ -145,7 +145,7 @@ namespace InstHostWpf.Services
             public int Attr;
         }
 
-        [DllImport("advapi32.dll", EntryPoint = "InitiateSystemShutdownEx")]
+        [DllImport("advapi32.dll", EntryPoint = "InitiateSystemShutdown")]
         private static extern int InitiateSystemShutdown(
         string lpMachineName,
         string lpMessage,

@@ -83,6 +83,7 @@ namespace InstHostWpf.Forms
             try
             {
                 var completeMessage = errorTitile + (string.IsNullOrEmpty(errorMessage) ? "" : ": \n" + errorMessage);
+                lastErrorMessage = completeMessage;
                 Logger.Write("撤销安装");
 
                 Dispatcher.BeginInvoke((Action)(() =>
