@@ -10,7 +10,7 @@ using System.Windows.Documents;
 namespace InstHostWpf.Forms 
 {
     /// <summary>
-    /// Interaction logic for RegistationPageDemo.xaml
+    /// Interaction logic for RegistrationPageDemo.xaml
     /// </summary>
     public partial class RegistrationPageDemo : Page, IPage
     {
