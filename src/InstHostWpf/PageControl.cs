@@ -139,7 +139,7 @@ namespace InstHostWpf
                     pages.Add(PageName.ProductsPage, new ProductsPage (this)); 
                     pages.Add(PageName.LoginPage, new LoginPage(this)); 
                     pages.Add(PageName.LicensePage, new LicensePage(this));
-                    pages.Add(PageName.UpdatePage, new UninstallOptions(this));
+                    pages.Add(PageName.UninstallOptions, new UninstallOptions(this));
                 }
             }
         }

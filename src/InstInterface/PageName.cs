@@ -10,26 +10,10 @@ namespace InstInterface
         LoginPage,
         RegistrationPage,
         LicensePage,
-        UpdatePage,
+        UninstallOptions,
         InstallationPage,
         SuccessPage,
         ErrorPage,
-        Repair,
-
-        Software = SoftwareInspectionPage,
-        SelectPath = InstallPathPage,
-        EAPage = ExternalAssembliesPage,
-        Login = LoginPage,
-        Authorization = LoginPage,
-        Options = LoginPage,
-        Registration = RegistrationPage,
-        License = LicensePage,
-        Update = ProductsPage,
-        Uninstallation = UpdatePage,
-        Install = InstallationPage,
-        Making = InstallationPage,
-        Definition = InstallationPage,
-        Summary = SuccessPage,
-        Error = ErrorPage
+        Repair
     }
 }

@@ -34,7 +34,7 @@ namespace InstInterface
         public static ProductDescription GetUpdatedProduct(List<ProductDescription> otherProducts, Version newVersion, out ProductInstructionStatusEnum status, out PageName nextPage)
         {
             status = ProductInstructionStatusEnum.UpdateOnlyModeAuth;
-            nextPage = PageName.Login;
+            nextPage = PageName.LoginPage;
 
             var candidates = otherProducts.Where(p => ParseVersion(p.Version) < newVersion);
             if (!string.IsNullOrEmpty(InputInstallPath))

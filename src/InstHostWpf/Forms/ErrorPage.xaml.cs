@@ -33,7 +33,7 @@ namespace InstHostWpf.Forms
         public ErrorPage(PageControl control) : this()
         {
             this.control = control;
-            id = PageName.Error;
+            id = PageName.ErrorPage;
         }
 
         public void DoWork()

@@ -85,9 +85,9 @@ namespace InstHostWpf.Forms
                 Logger.WriteE("准备选择扩展组件时出错。信息：" + ex.Message + " StackTrace: " + ex.StackTrace);
                 // Continue on error
                 if (InstructionLoader.GetInstance().product.GetCustomParam("IsDemoWithLicense") == "true")
-                    control.NextPage(PageName.Options);
+                    control.NextPage(PageName.LoginPage);
                 else
-                    control.NextPage(PageName.Install);
+                    control.NextPage(PageName.InstallationPage);
             }
         }
 
@@ -98,9 +98,9 @@ namespace InstHostWpf.Forms
             if (externalAssembliesPath != DO_NOT_COPY_ITEM)
                 product.OldExternalAssembliesPath = externalAssembliesPath;
             if (product.GetCustomParam("IsDemoWithLicense") == "true")
-                control.NextPage(PageName.Options);
+                control.NextPage(PageName.LoginPage);
             else
-                control.NextPage(PageName.Install);
+                control.NextPage(PageName.InstallationPage);
         }
 
         private void Licenses_SelectionChanged(object sender, SelectionChangedEventArgs e)

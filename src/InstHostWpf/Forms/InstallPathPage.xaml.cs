@@ -32,7 +32,7 @@ namespace InstHostWpf.Forms
         public InstallPathPage(PageControl control) : this()
         {
             this.control = control;
-            id = PageName.SelectPath;
+            id = PageName.InstallPathPage;
             errorLabel.Visibility = Visibility.Hidden;
         }
 
@@ -67,30 +67,30 @@ namespace InstHostWpf.Forms
             if ((productName.Contains("ZennoPoster") ||
                 productName.Contains("ZennoDroid") ||
                 productName.Contains("ZennoBox") ||
-                productName.Contains("ProjectMaker")) && productStatus == ProductInstructionStatusEnum.INST_ACTION_NEW_INSTALL)
+                productName.Contains("ProjectMaker")) && productStatus == ProductInstructionStatusEnum.InstallProduct)
             {
                 if (NeedShowEaPage())
                 {
-                    control.NextPage(PageName.EAPage);
+                    control.NextPage(PageName.ExternalAssembliesPage);
                 }
                 else
                 {
-                    control.NextPage(PageName.Login);
+                    control.NextPage(PageName.LoginPage);
                 }
                 return;
             }
 
             if (InstructionLoader.GetInstance().product.GetCustomParam("IsFreeDemo") == "true")
             {
-                control.NextPage(PageName.Install);
+                control.NextPage(PageName.InstallationPage);
             }
             else if(iInstruction.GetCustomParam("IsDemoWithLicense") == "true")
             {
-                control.NextPage(PageName.Authorization);
+                control.NextPage(PageName.LoginPage);
             }
             else
             {
-                control.NextPage(PageName.Login);
+                control.NextPage(PageName.LoginPage);
             }
             return;
         }

@@ -61,7 +61,7 @@ namespace InstHostWpf.Forms
         public InstallationPage(PageControl control) : this()
         {
             this.control = control;
-            id = PageName.Install;
+            id = PageName.InstallationPage;
         }
 
         public void ReportProgress(string operationName, int progressState, bool writeToLog = true)
@@ -103,7 +103,7 @@ namespace InstHostWpf.Forms
 
             if (isSuccess)
             {
-                control.NextPage(PageName.Summary);
+                control.NextPage(PageName.SuccessPage);
             }
             else
             {
@@ -170,24 +170,24 @@ namespace InstHostWpf.Forms
                 authorizationService.CurrentProduct = product;
                 var description = product.ProductDescription;
                 productInfoLabel.Text = String.Format("安装中 {0}: {1}, v. {2}", description.Name, description.Locale, description.Version);
-                if (product.Status == ProductInstructionStatusEnum.INST_ACTION_NEW_INSTALL)
+                if (product.Status == ProductInstructionStatusEnum.InstallProduct)
                 {
                     InstallPath = PathValidationService.GetInstance().Path;
                     uninstallMode = false;
                 }
-                else if (product.Status == ProductInstructionStatusEnum.INST_ACTION_RETRY_LAST_INSTALL)
+                else if (product.Status == ProductInstructionStatusEnum.UpdateProduct)
                 {
                     InstallPath = InstructionLoader.GetInstance().ChoosenPath;
                     uninstallMode = false;
                 }
-                else if (product.Status == ProductInstructionStatusEnum.INST_ACTION_UNINSTALL)
+                else if (product.Status == ProductInstructionStatusEnum.Delete)
                 {
                     productInfoLabel.Text = String.Format(" {0}: {1}, v. {2} 删除中", description.Name, description.Locale, description.Version);
                     errorType = "消除错误";
                     reverseType = "还原删除";
                     uninstallMode = true;
                 }
-                else if (product.Status == ProductInstructionStatusEnum.INST_ACTION_UPDATE &&
+                else if (product.Status == ProductInstructionStatusEnum.UpdateOnlyModeAuth &&
                     !string.IsNullOrEmpty(SilentInstallerService.InputInstallPath))
                 {
                     InstallPath = InstructionLoader.GetInstance().ChoosenPath;

@@ -42,13 +42,13 @@ namespace InstHostWpf.Forms
 
         private void InstallationWindow_Closing(object sender, CancelEventArgs e)
         {
-            if ((control.CurrentPageName == InstInterface.PageName.Summary) || (control.CurrentPageName == InstInterface.PageName.Error))
+            if ((control.CurrentPageName == InstInterface.PageName.SuccessPage) || (control.CurrentPageName == InstInterface.PageName.ErrorPage))
             {
                 return;
             }
 
             var isUninstall = false;
-            if (InstructionLoader.GetInstance().product.Status == InstInterface.ProductInstructionStatusEnum.INST_ACTION_UNINSTALL)
+            if (InstructionLoader.GetInstance().product.Status == InstInterface.ProductInstructionStatusEnum.Delete)
             {
                 isUninstall = true;
             }
@@ -59,7 +59,7 @@ namespace InstHostWpf.Forms
             control.CurrentPage.Pause();
             if (window.ShowDialog() == true)
             {
-                if ((control.CurrentPage is InstallationPage page) && (InstructionLoader.GetInstance().product.Status != InstInterface.ProductInstructionStatusEnum.INST_ACTION_UNINSTALL))
+                if ((control.CurrentPage is InstallationPage page) && (InstructionLoader.GetInstance().product.Status != InstInterface.ProductInstructionStatusEnum.Delete))
                 {
                     InstInterface.Logger.Write("转为恢复安装模式");
                     page.IsAbortedByUser = true;

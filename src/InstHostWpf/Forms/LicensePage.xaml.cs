@@ -96,10 +96,10 @@ namespace InstHostWpf.Forms
             AuthorizationService.GetInstance().GetLicenses(selectedLicense);
             if (AuthorizationService.GetInstance().ErrorCode == SupportLib.ErrCode.None)
             {
-                control.NextPage(PageName.Definition);
+                control.NextPage(PageName.InstallationPage);
                 return;
             }
-            control.ErrorPage(PageName.Authorization, new ErrorPageInfo
+            control.ErrorPage(PageName.LoginPage, new ErrorPageInfo
             {
                 IsRepeatable = true,
                 Message = "授权信息未获取",

@@ -61,7 +61,7 @@ namespace InstHostWpf.Forms
                 control.ExitWithError();
             }
 
-            id = PageName.Login;
+            id = PageName.LoginPage;
             ChangeState(false);
         }
 
@@ -112,11 +112,11 @@ namespace InstHostWpf.Forms
                         {
                             if (authorizationService.ProductLicense != null)
                             {
-                                control.NextPage(PageName.Install);
+                                control.NextPage(PageName.InstallationPage);
                             }
                             else if (authorizationService.Accessibilities.Count != 0)
                             {
-                                control.NextPage(PageName.License);
+                                control.NextPage(PageName.LicensePage);
                             }
                         }
                         else

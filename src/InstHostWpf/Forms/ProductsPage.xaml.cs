@@ -65,12 +65,12 @@ namespace InstHostWpf.Forms
             {
                 if (item.Type == ItemType.Install)
                 {
-                    InstructionLoader.GetInstance().product.Status = ProductInstructionStatusEnum.FirstInstall;
+                    InstructionLoader.GetInstance().product.Status = ProductInstructionStatusEnum.InstallProduct;
                     control.NextPage(PageName.InstallPathPage);
                 }
                 else
                 { 
-                    InstructionLoader.GetInstance().product.Status = ProductInstructionStatusEnum.Update;
+                    InstructionLoader.GetInstance().product.Status = ProductInstructionStatusEnum.UpdateOnlyModeAuth;
                     InstructionLoader.GetInstance().product.UpdatedProduct = item.Product;
                     control.NextPage(PageName.LoginPage);
                 }

@@ -50,7 +50,7 @@ namespace InstHostWpf.Forms
                 InstInterface.Logger.Write("授权服务初始化中的错误：", exc);
                 control.ExitWithError();
             }
-            id = InstInterface.PageName.Registration;
+            id = InstInterface.PageName.RegistrationPage;
             ChangeState(false, null);
         }
 
@@ -90,7 +90,7 @@ namespace InstHostWpf.Forms
                     {
                         if (error == ErrCode.TrialExists)
                         {
-                            control.NextPage(InstInterface.PageName.Authorization, emailText);
+                            control.NextPage(InstInterface.PageName.LoginPage, emailText);
                             return;
                         }
                         await Task.Run(() => authorizationService.GetLicense());
@@ -105,7 +105,7 @@ namespace InstHostWpf.Forms
                             });
                             return;
                         }
-                        control.NextPage(InstInterface.PageName.Making, null);
+                        control.NextPage(InstInterface.PageName.InstallationPage, null);
                     }
                     catch (Exception ex)
                     {
@@ -128,7 +128,7 @@ namespace InstHostWpf.Forms
 
         private void AccountLink_Click(object sender, RoutedEventArgs e)
         {
-            control.NextPage(InstInterface.PageName.Authorization, null);
+            control.NextPage(InstInterface.PageName.LoginPage, null);
         }
 
         private void ChangeState(bool isErrorState, string message = null)

@@ -31,7 +31,7 @@ namespace InstHostWpf.Forms
         public SoftwareInspectionPage(PageControl control) : this()
         {
             this.control = control;
-            id = PageName.Software;
+            id = PageName.SoftwareInspectionPage;
             messages = new List<MessageStruct>();
             service = RequirementService.GetInstance();
             var instruction = InstructionLoader.GetInstance().product;
@@ -60,26 +60,26 @@ namespace InstHostWpf.Forms
             messages.Clear();
             service?.Define();
             var instruction = InstructionLoader.GetInstance().product;
-            PageName nextPage = PageName.Update;
-            if (instruction.Status == ProductInstructionStatusEnum.Update)
+            PageName nextPage = PageName.ProductsPage;
+            if (instruction.Status == ProductInstructionStatusEnum.UpdateOnlyModeAuth)
             {
-                nextPage = PageName.Update;
+                nextPage = PageName.ProductsPage;
             }
-            else if (instruction.Status == ProductInstructionStatusEnum.NotInstalled)
+            else if (instruction.Status == ProductInstructionStatusEnum.InstallProduct)
             {
-                nextPage = PageName.SelectPath;
+                nextPage = PageName.InstallPathPage;
             }
             else if (instruction.GetCustomParam("IsFreeDemo") == "true")
             {
-                nextPage = PageName.Making;
+                nextPage = PageName.InstallationPage;
             }
-            else if (instruction.Status == ProductInstructionStatusEnum.DeleteWork)
+            else if (instruction.Status == ProductInstructionStatusEnum.Delete)
             {
-                nextPage = PageName.Uninstallation;
+                nextPage = PageName.UninstallOptions;
             }
-            else if (instruction.Status == ProductInstructionStatusEnum.Unknown)
+            else if (instruction.Status == ProductInstructionStatusEnum.UpdateProduct)
             {
-                nextPage = PageName.Authorization;
+                nextPage = PageName.LoginPage;
             }
             if (IsSuccess)
             {

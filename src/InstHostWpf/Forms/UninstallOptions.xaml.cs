@@ -60,7 +60,7 @@ namespace InstHostWpf.Forms
             {
                 InstructionLoader.GetInstance().product.UninstallIsDeleteFromProgramFiles = true;
             }
-            control.NextPage(InstInterface.PageName.Making);
+            control.NextPage(InstInterface.PageName.InstallationPage);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace InstHostWpf.Forms
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            control.NextPage(PageName.Software);
+            control.NextPage(PageName.SoftwareInspectionPage);
         }
     }
 }
