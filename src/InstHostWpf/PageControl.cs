@@ -17,7 +17,7 @@ namespace InstHostWpf
         private Dictionary<PageName, IPage> pages;
         private InstallationWindow parent;
         private Dispatcher dispatcher;
-        private Dispatcher wDispatcher;
+        private Dispatcher windowDispatcher;
         private DefaultEventQueue nextPageEventQueue;
         #endregion
         #region Свойства
@@ -33,7 +33,7 @@ namespace InstHostWpf
         public PageControl(InstallationWindow parent, Dispatcher dispatcher)
         {
             this.parent = parent;
-            this.wDispatcher = dispatcher;            
+            this.windowDispatcher = dispatcher;            
             try
             {
                 Logger.Write("初始化页面");
@@ -61,7 +61,7 @@ namespace InstHostWpf
                 if (page != PageName.ErrorPage)
                 {
                     this.SetCurrentPage(page);
-                    this.wDispatcher.Invoke(() =>
+                    this.windowDispatcher.Invoke(() =>
                     {
                         this.parent.Content = this.CurrentPage;
                     });
@@ -90,7 +90,7 @@ namespace InstHostWpf
                 IPage page = this.CurrentPage;                
                 if (page is ErrorPage)
                 {
-                    this.wDispatcher.Invoke(() =>
+                    this.windowDispatcher.Invoke(() =>
                     {
                         this.parent.Content = page as ErrorPage;
                     });

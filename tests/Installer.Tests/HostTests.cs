@@ -48,7 +48,7 @@ namespace Installer.Tests
             RegisterVersion("1.0.0.0", Path.Combine(this.Folder, "CN", "Nortaria standard", "1.0.0.0"));
 
             Assert.Equal(ProductInstructionStatusEnum.UpdateProduct, Load().Status);
-            Assert.Equal(this.Folder, InstructionLoader.GetInstance().ChoosenPath);
+            Assert.Equal(this.Folder, InstructionLoader.GetInstance().ChosenPath);
         }
 
         [Fact]

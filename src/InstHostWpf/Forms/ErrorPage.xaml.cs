@@ -106,13 +106,13 @@ namespace InstHostWpf.Forms
 
         public void CreateSingleError(string message, string link, string iconName)
         {
-            ErrorPageMessageContainer grd =
+            ErrorPageMessageContainer container =
                 new ErrorPageMessageContainer(message, iconName, link);
-            grd.Height = 200;
-            grd.HorizontalAlignment = HorizontalAlignment.Left;
-            grd.VerticalAlignment = VerticalAlignment.Top;
-            grd.Visibility = Visibility.Visible;
-            errorsList.Items.Add(grd);
+            container.Height = 200;
+            container.HorizontalAlignment = HorizontalAlignment.Left;
+            container.VerticalAlignment = VerticalAlignment.Top;
+            container.Visibility = Visibility.Visible;
+            errorsList.Items.Add(container);
         }
 
         public void Pause()

@@ -16,9 +16,9 @@ namespace InstHostWpf.Forms
             Title = "CyneRex 安装程序";
         }
 
-        public ExitConfirm(bool isUninstallMod = false) : this()
+        public ExitConfirm(bool isUninstallMode = false) : this()
         {
-            if (isUninstallMod)
+            if (isUninstallMode)
                 Question.Text = "您确定要取消程序卸载吗？";
         }
 

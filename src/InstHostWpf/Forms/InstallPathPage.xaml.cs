@@ -58,7 +58,7 @@ namespace InstHostWpf.Forms
 
         private void ConfirmButton_Click(object sender, RoutedEventArgs e)
         {
-            InstructionLoader.GetInstance().ChoosenPath = service.Path;
+            InstructionLoader.GetInstance().ChosenPath = service.Path;
             var iInstruction = InstructionLoader.GetInstance().product;
 
             var productName = iInstruction.ProductDescription.Name;

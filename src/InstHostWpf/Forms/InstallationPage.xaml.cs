@@ -72,7 +72,7 @@ namespace InstHostWpf.Forms
             }));
         }
 
-        public void InstallProcessError(string errorTitile, string errorMessage)
+        public void InstallProcessError(string errorTitle, string errorMessage)
         {
             if (abortPending)
             {
@@ -82,7 +82,7 @@ namespace InstHostWpf.Forms
             abortPending = true;
             try
             {
-                var completeMessage = errorTitile + (string.IsNullOrEmpty(errorMessage) ? "" : ": \n" + errorMessage);
+                var completeMessage = errorTitle + (string.IsNullOrEmpty(errorMessage) ? "" : ": \n" + errorMessage);
                 lastErrorMessage = completeMessage;
                 Logger.Write("撤销安装");
 
@@ -177,7 +177,7 @@ namespace InstHostWpf.Forms
                 }
                 else if (product.Status == ProductInstructionStatusEnum.UpdateProduct)
                 {
-                    InstallPath = InstructionLoader.GetInstance().ChoosenPath;
+                    InstallPath = InstructionLoader.GetInstance().ChosenPath;
                     uninstallMode = false;
                 }
                 else if (product.Status == ProductInstructionStatusEnum.Delete)
@@ -190,7 +190,7 @@ namespace InstHostWpf.Forms
                 else if (product.Status == ProductInstructionStatusEnum.UpdateOnlyModeAuth &&
                     !string.IsNullOrEmpty(SilentInstallerService.InputInstallPath))
                 {
-                    InstallPath = InstructionLoader.GetInstance().ChoosenPath;
+                    InstallPath = InstructionLoader.GetInstance().ChosenPath;
                 }
 
                 while (IsTextTrimmed())

@@ -111,16 +111,16 @@ namespace InstHostWpf.Forms
         {
             for (int i = 0; i < e.AddedItems.Count; i++)
             {
-                if (e.AddedItems[i] is ListItemsContainer lP)
+                if (e.AddedItems[i] is ListItemsContainer container)
                 {                   
-                    lP.SetColor(Brushes.White, true);
+                    container.SetColor(Brushes.White, true);
                 }
             }
             for (int i = 0; i < e.RemovedItems.Count; i++)
             {
-                if (e.RemovedItems[i] is ListItemsContainer lP)
+                if (e.RemovedItems[i] is ListItemsContainer container)
                 {
-                    lP.SetColor(Brushes.Black);
+                    container.SetColor(Brushes.Black);
                 }
             }
         }

@@ -16,12 +16,12 @@ namespace InstHostWpf.Forms
         public SaleHardwareAccessibility License { get; }
         public HardwareDescription Hardware { get; }
         Grid grid;
-        List<Label> lables;
+        List<Label> labels;
         Brush normal;
         Brush selected;
         public ListItemsContainer(ItemType type, ProductDescription product, string newVersion = "1.0.0.0")
         {            
-            lables = new List<Label>();
+            labels = new List<Label>();
             this.Type = type;
             this.Product = product;
             if (Type == ItemType.Install)
@@ -48,17 +48,17 @@ namespace InstHostWpf.Forms
                 Label label = o as Label;
                 if (label != null)
                 {                    
-                    lables.Add(label);
+                    labels.Add(label);
                 }
                 StackPanel panel = o as StackPanel;
                 if (panel != null)
                 {
                     foreach (Object ob in panel.Children)
                     {
-                        Label labe = ob as Label;
-                        if (labe != null)
+                        Label panelLabel = ob as Label;
+                        if (panelLabel != null)
                         {
-                            lables.Add(labe);
+                            labels.Add(panelLabel);
                         }
                     }
                 }
@@ -67,7 +67,7 @@ namespace InstHostWpf.Forms
         }
         public ListItemsContainer(SaleHardwareAccessibility license)
         {            
-            lables = new List<Label>();
+            labels = new List<Label>();
             this.Type = ItemType.License;
             this.License = license;
             LicenseGrid grid = new LicenseGrid();
@@ -80,17 +80,17 @@ namespace InstHostWpf.Forms
                 Label label = o as Label;
                 if (label != null)
                 {
-                    lables.Add(label);
+                    labels.Add(label);
                 }
                 StackPanel panel = o as StackPanel;
                 if (panel != null)
                 {
                     foreach (Object ob in panel.Children)
                     {
-                        Label labe = ob as Label;
-                        if (labe != null)
+                        Label panelLabel = ob as Label;
+                        if (panelLabel != null)
                         {
-                            lables.Add(labe);
+                            labels.Add(panelLabel);
                         }
                     }
                 }
@@ -99,22 +99,22 @@ namespace InstHostWpf.Forms
         }
         public void SetColor(Brush brush, bool selection = false)
         {
-            foreach (Label l in lables)
+            foreach (Label label in labels)
             {
-                if (l.Name == "ProductPath")
+                if (label.Name == "ProductPath")
                 {
                     if (selection)
                     {
-                        l.Foreground = selected;
+                        label.Foreground = selected;
                     }
                     else
                     {
-                        l.Foreground = normal;
+                        label.Foreground = normal;
                     }                                         
                 }
                 else
                 {
-                    l.Foreground = brush;
+                    label.Foreground = brush;
                 }
             }
         }

@@ -50,8 +50,8 @@ namespace InstHostWpf.Forms
         /// <param name="version">Версия. Если не обновление, то 1.0.0.0 </param>
         public void CreateSingleProduct(ItemType action, ProductDescription product, string version = "1.0.0.0")
         {
-            ListItemsContainer action1 = new ListItemsContainer(action, product, version);
-            this.Products.Items.Add(action1);
+            ListItemsContainer item = new ListItemsContainer(action, product, version);
+            this.Products.Items.Add(item);
         }
         /// <summary>
         /// Обработка кнопки продолжить
@@ -114,18 +114,18 @@ namespace InstHostWpf.Forms
         {
             for (int i = 0; i < e.AddedItems.Count; i++)
             {
-                ListItemsContainer l = e.AddedItems[i] as ListItemsContainer;
-                if (l != null)
+                ListItemsContainer container = e.AddedItems[i] as ListItemsContainer;
+                if (container != null)
                 {
-                    l.SetColor(Brushes.White, true);
+                    container.SetColor(Brushes.White, true);
                 }
             }
             for (int i = 0; i < e.RemovedItems.Count; i++)
             {
-                ListItemsContainer l = e.RemovedItems[i] as ListItemsContainer;
-                if (l != null)
+                ListItemsContainer container = e.RemovedItems[i] as ListItemsContainer;
+                if (container != null)
                 {
-                    l.SetColor(Brushes.Black, false);
+                    container.SetColor(Brushes.Black, false);
 
                 }
             }

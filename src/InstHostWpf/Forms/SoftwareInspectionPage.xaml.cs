@@ -13,7 +13,7 @@ namespace InstHostWpf.Forms
     /// </summary>
     public partial class SoftwareInspectionPage : Page, IPage
     {
-        private bool IsSuccess = true;
+        private bool isSuccess = true;
 
         private PageControl control;
 
@@ -38,16 +38,16 @@ namespace InstHostWpf.Forms
             service.Soft = new List<IProductInstallInstruction>{instruction};
             service.Defined = () =>
             {
-                var requerements = service.Requirements;
-                foreach (ProductRequirement product in requerements)
+                var requirements = service.Requirements;
+                foreach (ProductRequirement requirement in requirements)
                 {
-                    if (!product.IsAvailable)
+                    if (!requirement.IsAvailable)
                     {
-                        IsSuccess = false;
+                        isSuccess = false;
                         messages.Add(new MessageStruct
                         {
-                            Message = product.WarningText,
-                            ExternalLink = product.ExternalLink
+                            Message = requirement.WarningText,
+                            ExternalLink = requirement.ExternalLink
                         });
                     }
                 }
@@ -81,7 +81,7 @@ namespace InstHostWpf.Forms
             {
                 nextPage = PageName.LoginPage;
             }
-            if (IsSuccess)
+            if (isSuccess)
             {
                 if (nextPage != PageName.Repair)
                 {
@@ -117,7 +117,7 @@ namespace InstHostWpf.Forms
 
         public void Prepare(object param = null)
         {
-            IsSuccess = true;
+            isSuccess = true;
             messages.Clear();
         }
     }    

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace InstHostWpf.Forms
 {
     /// <summary>
-    /// Линогикп взаимодействия для UninstallOptions.xaml
+    /// Логика взаимодействия для UninstallOptions.xaml
     /// </summary>
     public partial class UninstallOptions : Page, IPage
     {

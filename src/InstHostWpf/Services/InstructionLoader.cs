@@ -24,7 +24,7 @@ namespace InstHostWpf.Services
 
         public List<ProductDescription> OtherProducts { get; private set; }
 
-        public string ChoosenPath { get; set; }
+        public string ChosenPath { get; set; }
 
         public static InstructionLoader GetInstance()
         {
@@ -146,9 +146,9 @@ namespace InstHostWpf.Services
                                 }
                             }
 
-                            bool successI = successInstall == null ? true : bool.Parse(successInstall);
+                            bool isSuccessInstall = successInstall == null ? true : bool.Parse(successInstall);
 
-                            prodRegistered = successI && prodRegistered && installDir != null;
+                            prodRegistered = isSuccessInstall && prodRegistered && installDir != null;
                         }
 
                         if (!AppSettings.Instance.Uninstall)
@@ -162,7 +162,7 @@ namespace InstHostWpf.Services
 
                                 prodInstruction.Status = ProductInstructionStatusEnum.UpdateProduct;
 
-                                this.ChoosenPath = installDir;
+                                this.ChosenPath = installDir;
 
                                 Logger.Write("Instruction state \"" + prodInstruction.ProductDescription.Name + "\": 重装中");
                             }

@@ -59,20 +59,20 @@ namespace InstHostWpf.Services
 
                 var uId = user.UserId;
 
-                var typeofIn = string.Empty;
+                var typeOfInstall = string.Empty;
 
                 switch (product.Status)
                 {
                     case ProductInstructionStatusEnum.UpdateOnlyModeAuth:
-                        typeofIn = "update";
+                        typeOfInstall = "update";
                         break;
 
                     case ProductInstructionStatusEnum.UpdateProduct:
-                        typeofIn = "repeat_install";
+                        typeOfInstall = "repeat_install";
                         break;
 
                     case ProductInstructionStatusEnum.InstallProduct:
-                        typeofIn = "repeat_install";
+                        typeOfInstall = "repeat_install";
                         if (!ExistsLocal(app, appType))
                         {
                             // Не установлен локально, возможно первая установка
@@ -87,12 +87,12 @@ namespace InstHostWpf.Services
                                     if (UserAreaFunctions.Instance.GetPurchasedProducts(user.Login, user.Password).Count(pName => pName.ToLower().Contains(app)) == 0)
                                     {
                                         // first_install только если пользователь ни разу не использовал demo для app 
-                                        typeofIn = "first_install";
+                                        typeOfInstall = "first_install";
                                     }
                                 }
                                 else
                                 {
-                                    typeofIn = "first_install";
+                                    typeOfInstall = "first_install";
                                 }
                             }
                         }
@@ -105,7 +105,7 @@ namespace InstHostWpf.Services
                     _sourceLink + (appLang == "cn" ? "zh" : appLang) +
                     "/installed/?app=" + app + (string.IsNullOrEmpty(appType) ? "" : "&app_type=" + appType) +
                     "&app_ver=" + appVersion +
-                    "&app_lang=" + appLang + "&toi=" + typeofIn + "&uid=" + uId;
+                    "&app_lang=" + appLang + "&toi=" + typeOfInstall + "&uid=" + uId;
             }
             catch (Exception ex)
             {

@@ -72,7 +72,7 @@ namespace InstHostWpf.Services
                         item.NoAddSoftware = NoAddSoftware;
                         item.Define();
                         Requirements.Add(item);
-                        if (item.BreakProccess)
+                        if (item.BreakProcess)
                         {
                             globalBreak = true;
                             break;

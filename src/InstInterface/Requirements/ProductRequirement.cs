@@ -6,7 +6,7 @@ namespace InstInterface.Requirements
 
         public bool NoAddSoftware { get; set; }
 
-        public bool BreakProccess { get; set; }
+        public bool BreakProcess { get; set; }
 
         public bool NeedReboot { get; set; }
 
