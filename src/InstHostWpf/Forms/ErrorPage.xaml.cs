@@ -82,7 +82,7 @@ namespace InstHostWpf.Forms
             }));
         }
 
-        private void Button1_Click(object sender, RoutedEventArgs e)
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             control.ExitWithError();
         }

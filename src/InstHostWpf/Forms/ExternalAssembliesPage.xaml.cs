@@ -56,15 +56,15 @@ namespace InstHostWpf.Forms
                     Button_Click(this, new RoutedEventArgs());
                     return;
                 }
-                foreach (RegistryKey keyProduct in RegistryActions.GetSubKeys(Registry.CurrentUser.OpenSubKey("Software\\CyneRex")))
+                foreach (RegistryKey keyLocale in RegistryActions.GetSubKeys(Registry.CurrentUser.OpenSubKey("Software\\CyneRex")))
                 {
-                    foreach (RegistryKey keyVersion in RegistryActions.GetSubKeys(keyProduct))
+                    foreach (RegistryKey keyProduct in RegistryActions.GetSubKeys(keyLocale))
                     {
-                        foreach (RegistryKey keyInstance in RegistryActions.GetSubKeys(keyVersion))
+                        foreach (RegistryKey keyVersion in RegistryActions.GetSubKeys(keyProduct))
                         {
                             try
                             {
-                                string externalAssembliesPath = keyInstance?.GetValue("InstallDir")?.ToString() + "\\Progs\\ExternalAssemblies\\";
+                                string externalAssembliesPath = keyVersion?.GetValue("InstallDir")?.ToString() + "\\Progs\\ExternalAssemblies\\";
                                 if (Directory.Exists(externalAssembliesPath))
                                 {
                                     if (Directory.GetFiles(externalAssembliesPath, "*.*", SearchOption.AllDirectories).Length > 0 || Directory.GetDirectories(externalAssembliesPath).Length > 0)
@@ -73,7 +73,7 @@ namespace InstHostWpf.Forms
                             }
                             catch (Exception ex)
                             {
-                                Logger.Write($"Не удалось получить информацию о содержимом папки внешних сборок для версии {keyInstance}", ex);
+                                Logger.Write($"Не удалось получить информацию о содержимом папки внешних сборок для версии {keyVersion}", ex);
                             }
                         }
                     }
@@ -103,7 +103,7 @@ namespace InstHostWpf.Forms
                 control.NextPage(PageName.InstallationPage);
         }
 
-        private void Licenses_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void Folders_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             for (int i = 0; i < e.AddedItems.Count; i++)
             {

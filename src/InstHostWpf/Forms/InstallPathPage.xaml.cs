@@ -45,7 +45,7 @@ namespace InstHostWpf.Forms
                 {
                     if (!string.IsNullOrEmpty(SilentInstallerService.InputInstallPath))
                     {
-                        PathLabel.Text = SilentInstallerService.InputInstallPath;
+                        PathTextBox.Text = SilentInstallerService.InputInstallPath;
                     }
 
                     if (continueButton.IsEnabled)
@@ -99,9 +99,9 @@ namespace InstHostWpf.Forms
         {
             try
             {
-                foreach (var company in RegistryActions.GetSubKeys(Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\CyneRex")))
+                foreach (var locale in RegistryActions.GetSubKeys(Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\CyneRex")))
                 {
-                    foreach (var product in RegistryActions.GetSubKeys(company))
+                    foreach (var product in RegistryActions.GetSubKeys(locale))
                     {
                         foreach (var version in RegistryActions.GetSubKeys(product))
                         {
@@ -136,7 +136,7 @@ namespace InstHostWpf.Forms
 
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    PathLabel.Text = dialog.SelectedPath;
+                    PathTextBox.Text = dialog.SelectedPath;
                 }
             }
             catch (Exception ex)
@@ -155,7 +155,7 @@ namespace InstHostWpf.Forms
         {
             if (service != null)
             {
-                service.Path = PathLabel.Text;
+                service.Path = PathTextBox.Text;
                 switch (service.CurrentPathState)
                 {
                     case PathState.FolderNotFound:
@@ -187,7 +187,7 @@ namespace InstHostWpf.Forms
         public void Prepare(object param = null)
         {
             errorLabel.Visibility = Visibility.Hidden;
-            PathLabel.Text = @"C:\Program Files\CyneRex";
+            PathTextBox.Text = @"C:\Program Files\CyneRex";
             service = PathValidationService.GetInstance();
             continueButton.IsEnabled = false;
             PathValidation();

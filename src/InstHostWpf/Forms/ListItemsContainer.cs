@@ -26,22 +26,22 @@ namespace InstHostWpf.Forms
             this.Product = product;
             if (Type == ItemType.Install)
             {
-                InstallGrid grid = new InstallGrid();
-                grid.MainGrid.Margin = new Thickness();
-                this.Height = grid.MainGrid.Height;
-                grid.ProductName.Content = Product.Name + " (" + Product.Locale + ",版本 " + Product.Version + ")";
-                this.grid = grid.MainGrid;
+                InstallGrid installGrid = new InstallGrid();
+                installGrid.MainGrid.Margin = new Thickness();
+                this.Height = installGrid.MainGrid.Height;
+                installGrid.ProductName.Content = Product.Name + " (" + Product.Locale + ",版本 " + Product.Version + ")";
+                this.grid = installGrid.MainGrid;
             }
             if (Type == ItemType.Update)
             {
-                UpdateControl grid = new UpdateControl();
-                normal = grid.Resources["NormalColor"] as Brush;
-                selected = grid.Resources["SelectedColor"] as Brush;
-                grid.MainGrid.Margin = new Thickness();
-                this.Height = grid.MainGrid.Height;
-                grid.ProductName.Content = String.Format("{0} ({1}, 版本 {2}) 到版本 {3}", Product.Name, Product.Locale, Product.Version, newVersion);
-                grid.ProductPath.Content = product.InstallDir;
-                this.grid = grid.MainGrid;
+                UpdateControl updateControl = new UpdateControl();
+                normal = updateControl.Resources["NormalColor"] as Brush;
+                selected = updateControl.Resources["SelectedColor"] as Brush;
+                updateControl.MainGrid.Margin = new Thickness();
+                this.Height = updateControl.MainGrid.Height;
+                updateControl.ProductName.Content = String.Format("{0} ({1}, 版本 {2}) 到版本 {3}", Product.Name, Product.Locale, Product.Version, newVersion);
+                updateControl.ProductPath.Content = product.InstallDir;
+                this.grid = updateControl.MainGrid;
             }
             foreach (Object o in this.grid.Children)
             {
@@ -70,11 +70,11 @@ namespace InstHostWpf.Forms
             labels = new List<Label>();
             this.Type = ItemType.License;
             this.License = license;
-            LicenseGrid grid = new LicenseGrid();
-            grid.MainGrid.Margin = new Thickness();
-            this.Height = grid.MainGrid.Height;
-            grid.LicenseLabel.Content = license.ToString();
-            this.grid = grid.MainGrid;
+            LicenseGrid licenseGrid = new LicenseGrid();
+            licenseGrid.MainGrid.Margin = new Thickness();
+            this.Height = licenseGrid.MainGrid.Height;
+            licenseGrid.LicenseLabel.Content = license.ToString();
+            this.grid = licenseGrid.MainGrid;
             foreach (Object o in this.grid.Children)
             {
                 Label label = o as Label;

@@ -124,11 +124,11 @@ namespace InstHostWpf.Services
 
         private static bool ExistsLocal(string app, string appType)
         {
-            var zennoSubKeys = RegistryActions.GetSubKeys(Registry.CurrentUser.OpenSubKey(@"Software\CyneRex"));
+            var localeSubKeys = RegistryActions.GetSubKeys(Registry.CurrentUser.OpenSubKey(@"Software\CyneRex"));
 
-            foreach (RegistryKey zennoSubKey in zennoSubKeys)
+            foreach (RegistryKey localeSubKey in localeSubKeys)
             {
-                var appsSubKeys = RegistryActions.GetSubKeys(zennoSubKey);
+                var appsSubKeys = RegistryActions.GetSubKeys(localeSubKey);
 
                 foreach (RegistryKey appsSubKey in appsSubKeys)
                 {

@@ -73,9 +73,9 @@ namespace InstHostWpf.Services
         {
             try
             {
-                var legalPathEx = new Regex("[^a-zA-Z0-9_ \\:\\;\\^\\$\\#\\@\\%\\!\\.\\,\\-\\+\\=\\'\\\\\\(\\)\\[\\]\\/]");
+                var illegalPathCharEx = new Regex("[^a-zA-Z0-9_ \\:\\;\\^\\$\\#\\@\\%\\!\\.\\,\\-\\+\\=\\'\\\\\\(\\)\\[\\]\\/]");
 
-                if (this.Path.Length < 3 || this.Path[1] != ':' || legalPathEx.IsMatch(this.Path))
+                if (this.Path.Length < 3 || this.Path[1] != ':' || illegalPathCharEx.IsMatch(this.Path))
                 {
                     return PathState.Incorrect;
                 }
