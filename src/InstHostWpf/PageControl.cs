@@ -88,14 +88,14 @@ namespace InstHostWpf
             {
                 this.SetCurrentPage(PageName.ErrorPage);
                 IPage page = this.CurrentPage;                
-                if (page is ErrorPage)
+                if (page is ErrorPage errorPage)
                 {
                     this.windowDispatcher.Invoke(() =>
                     {
-                        this.parent.Content = page as ErrorPage;
+                        this.parent.Content = errorPage;
                     });
-                    (page as ErrorPage).ResetState();
-                    (page as ErrorPage).SetError(info, sender);
+                    errorPage.ResetState();
+                    errorPage.SetError(info, sender);
                     if (page.IsWorkNeeded())
                     {
                         Task.Run(() => { page.DoWork(); });

@@ -108,15 +108,13 @@ namespace InstHostWpf.Services
                             $"Инструкция загружена: Продукт \"{prodInstruction.ProductDescription.Name}\", версия {prodInstruction.ProductDescription.Version}, " +
                             $"дата {prodInstruction.ProductDescription.BuildDate.ToShortDateString()}, BuildId {prodInstruction.ProductDescription.BuildId}");
 
-                        ProductDescription productDescription;
-                        List<ProductDescription> otherProducts;
                         bool prodRegistered = Utils.CheckProductRegistration(
                             prodInstruction.ProductDescription.Manufacturer,
                             prodInstruction.ProductDescription.Locale,
                             prodInstruction.ProductDescription.Name,
                             prodInstruction.ProductDescription.Version,
-                            out productDescription,
-                            out otherProducts);
+                            out ProductDescription productDescription,
+                            out List<ProductDescription> otherProducts);
                         this.OtherProducts = otherProducts;
 
                         this.OtherProducts.Sort(
@@ -181,13 +179,11 @@ namespace InstHostWpf.Services
                                         }
                                         else
                                         {
-                                            ProductInstructionStatusEnum productStatus = default(ProductInstructionStatusEnum);
-                                            PageName pageName = default(PageName);
                                             var updatedProduct = SilentInstallerService.GetUpdatedProduct(
                                                 this.OtherProducts,
                                                 new Version(prodInstruction.ProductDescription.Version),
-                                                out productStatus,
-                                                out pageName);
+                                                out ProductInstructionStatusEnum productStatus,
+                                                out PageName pageName);
 
                                             if (!SilentInstallerService.HasError)
                                             {
