@@ -1,11 +1,8 @@
 using System;
-using System.Web;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Ribbon;
 using System.Diagnostics;
-using System.IO.Compression;
 using InstInterface;
 using SupportLib;
 using InstGlobal.UserAuth;

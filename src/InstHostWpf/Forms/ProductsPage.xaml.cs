@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Web;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Ribbon;
 using InstInterface;
 using InstHostWpf.Services;
 using SupportLib;
