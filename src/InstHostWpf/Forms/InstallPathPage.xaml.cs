@@ -146,7 +146,7 @@ namespace InstHostWpf.Forms
             }
         }
 
-        private void PathLabel_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        private void PathTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             PathValidation();
         }
