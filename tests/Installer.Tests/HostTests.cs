@@ -64,9 +64,11 @@ namespace Installer.Tests
         {
             RegisterVersion("0.8.0.0", Path.Combine(this.Folder, "CN", "Nortaria standard", "0.8.0.0"));
             RegisterVersion("0.9.0.0", Path.Combine(this.Folder, "CN", "Nortaria standard", "0.9.0.0"));
+            RegisterVersion("0.9.0.0beta2", Path.Combine(this.Folder, "CN", "Nortaria standard", "0.9.0.0beta2"));
+            RegisterVersion("0.9.0.0beta10", Path.Combine(this.Folder, "CN", "Nortaria standard", "0.9.0.0beta10"));
 
             Assert.Equal(ProductInstructionStatusEnum.WaitAuth, Load().Status);
-            Assert.Equal(new[] { "0.9.0.0", "0.8.0.0" }, InstructionLoader.GetInstance().OtherProducts.ConvertAll(p => p.Version));
+            Assert.Equal(new[] { "0.9.0.0", "0.9.0.0beta10", "0.9.0.0beta2", "0.8.0.0" }, InstructionLoader.GetInstance().OtherProducts.ConvertAll(p => p.Version));
         }
 
         [Fact]

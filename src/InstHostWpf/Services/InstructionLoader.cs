@@ -298,7 +298,7 @@ namespace InstHostWpf.Services
                 return -1;
             }
 
-            return beta1.CompareTo(beta2);
+            return beta1.Length != beta2.Length ? beta1.Length.CompareTo(beta2.Length) : beta1.CompareTo(beta2);
         }
     }
 }
