@@ -124,11 +124,14 @@ namespace InstHostWpf.Services
 
         private static bool ExistsLocal(string app, string appType)
         {
-            var localeSubKeys = RegistryActions.GetSubKeys(Registry.CurrentUser.OpenSubKey(@"Software\CyneRex"));
+            var cyneRexKey = Registry.CurrentUser.OpenSubKey(@"Software\CyneRex");
+            var localeSubKeys = RegistryActions.GetSubKeys(cyneRexKey);
+            cyneRexKey?.Close();
 
             foreach (RegistryKey localeSubKey in localeSubKeys)
             {
                 var appsSubKeys = RegistryActions.GetSubKeys(localeSubKey);
+                localeSubKey.Close();
 
                 foreach (RegistryKey appsSubKey in appsSubKeys)
                 {
@@ -140,13 +143,17 @@ namespace InstHostWpf.Services
 
                         foreach (RegistryKey prodVersionSubKey in prodVersionSubKeys)
                         {
-                            var installDir = prodVersionSubKey.GetValue("InstallDir").ToString();
+                            var installDir = prodVersionSubKey.GetValue("InstallDir")?.ToString();
+                            prodVersionSubKey.Close();
                             if (!string.IsNullOrEmpty(installDir))
                             {
+                                localeSubKeys.Concat(appsSubKeys).Concat(prodVersionSubKeys).ToList().ForEach(key => key.Close());
                                 return true;
                             }
                         }
                     }
+
+                    appsSubKey.Close();
                 }
             }
 
