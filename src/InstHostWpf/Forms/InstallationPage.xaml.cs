@@ -28,6 +28,7 @@ namespace InstHostWpf.Forms
         private string reverseType;
         private bool uninstallMode;
         private Thread installThread;
+        private readonly ManualResetEventSlim installRunning = new ManualResetEventSlim(true);
 
         public bool IsWorkNeeded()
         {
@@ -66,6 +67,7 @@ namespace InstHostWpf.Forms
 
         public void ReportProgress(string operationName, int progressState, bool writeToLog = true)
         {
+            installRunning.Wait();
             Dispatcher.BeginInvoke((Action)(() =>
             {
                 ProgressBar.Value = progressState;
@@ -151,12 +153,12 @@ namespace InstHostWpf.Forms
 
         public void Pause()
         {
-            installThread?.Suspend();
+            installRunning.Reset();
         }
 
         public void Continue()
         {
-            installThread?.Resume();
+            installRunning.Set();
         }
 
         public void Prepare(object param = null)
