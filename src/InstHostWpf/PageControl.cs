@@ -43,6 +43,7 @@ namespace InstHostWpf
             catch (Exception e)
             {
                 Logger.Write("初始化页面出错", e);
+                ExitWithError();
             }
             nextPageEventQueue = new DefaultEventQueue("NextPageEventQueue", 30);
             NextPage(PageName.WelcomePage);
@@ -69,9 +70,10 @@ namespace InstHostWpf
                     {
                         this.CurrentPage.Prepare(addParam);
                     });
-                    if (this.CurrentPage.IsWorkNeeded())
+                    IPage currentPage = this.CurrentPage;
+                    if (currentPage.IsWorkNeeded())
                     {
-                        Task.Run(() => { this.CurrentPage.DoWork(); });
+                        Task.Run(() => { currentPage.DoWork(); });
                     }
                 }
             });            
