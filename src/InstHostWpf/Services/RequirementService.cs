@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 using System.Linq;
 
 namespace InstHostWpf.Services
@@ -96,7 +95,7 @@ namespace InstHostWpf.Services
                 NeedRebootToRegistry();
                 SetPriv();
                 InitiateSystemShutdown(null, null, 10, false, true);
-                Application.Exit();
+                Environment.Exit(0);
             }
         }
 
@@ -159,6 +158,9 @@ namespace InstHostWpf.Services
         [DllImport("kernel32.dll", ExactSpelling = true)]
         internal static extern IntPtr GetCurrentProcess();
 
+        [DllImport("kernel32.dll", ExactSpelling = true, SetLastError = true)]
+        internal static extern bool CloseHandle(IntPtr h);
+
         [DllImport("advapi32.dll", ExactSpelling = true, SetLastError = true)]
         internal static extern bool OpenProcessToken(IntPtr h, int acc, ref IntPtr phtok);
 
@@ -181,6 +183,7 @@ namespace InstHostWpf.Services
                       ref tokPriv1Luid.Luid);
                     AdjustTokenPrivileges(htok, false, ref tokPriv1Luid, 0,
                       IntPtr.Zero, IntPtr.Zero);
+                    CloseHandle(htok);
                 }
             }
             catch (Exception ex)
